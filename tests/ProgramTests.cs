@@ -43,6 +43,30 @@ namespace ConsoleApplication1.Tests
             Assert.Equal("True\n", Run(0, "7", "9", folder, "shop"));
         }
 
+        [Fact]
+        public void ARejectedQueryPrintsItWithSpacesAndExitsWithMinus2()
+        {
+            MakeDatabase("shop.mdf");
+
+            Assert.Equal("Error de lectura de datos querry:SELECT * FROM missing\n", Run(254, "9", folder, "shop", "SELECT-*-FROM-missing", "2"));
+        }
+
+        [Fact]
+        public void ADatabaseThatCannotBeOpenedFailsTheConnection()
+        {
+            Assert.EndsWith("Error de conexion con la db\n", Run(255, "9", folder, "none", "SELECT-1", "1"));
+            Assert.EndsWith("False\n", Run(0, "7", "8", Path.Combine(folder, "none.mdf")));
+        }
+
+        [Fact]
+        public void ColumnsPastTheQueryPrintEmptyLinesAndFewerPrintOnlyTheFirst()
+        {
+            MakeDatabase("shop.mdf");
+
+            Assert.Equal("1\npan\n\n2\nleche\n\n", Run(0, "9", folder, "shop", "SELECT-*-FROM-items", "3"));
+            Assert.Equal("1\n2\n", Run(0, "9", folder, "shop", "SELECT-*-FROM-items", "1"));
+        }
+
         public void Dispose()
         {
             Directory.Delete(folder, true);
