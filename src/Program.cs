@@ -61,14 +61,15 @@ namespace ConsoleApplication1
                     fileTo = args[2];
                     sqlconstring = "Data Source=(localdb)\\MSSQLLocalDB; AttachDbFilename=" + fileTo + "; Integrated Security=True;";
 
-                    // Killing the SQL Server processes before the copy lets File.Copy and
-                    // File.Delete reach the .mdf, which a running server keeps open; the 250 ms
-                    // pause gives the processes time to exit.
+                    // Killing the SQL Server processes of this session (LocalDB's, not the
+                    // services') before the copy lets File.Copy and File.Delete reach the .mdf,
+                    // which a running server keeps open; each kill waits for the process to exit.
                     foreach (Process proc in Process.GetProcesses())
                     {
-                        if (proc.ProcessName == "sqlservr" || proc.ProcessName == "sqlwriter")
+                        if ((proc.ProcessName == "sqlservr" || proc.ProcessName == "sqlwriter") && proc.SessionId == Process.GetCurrentProcess().SessionId)
                         {
                             proc.Kill();
+                            proc.WaitForExit();
                         }
                     }
                     Thread.Sleep(250);
@@ -94,9 +95,10 @@ namespace ConsoleApplication1
                     // copied file before it and its log are deleted.
                     foreach (Process proc in Process.GetProcesses())
                     {
-                        if (proc.ProcessName == "sqlservr" || proc.ProcessName == "sqlwriter")
+                        if ((proc.ProcessName == "sqlservr" || proc.ProcessName == "sqlwriter") && proc.SessionId == Process.GetCurrentProcess().SessionId)
                         {
                             proc.Kill();
+                            proc.WaitForExit();
                         }
                     }
 

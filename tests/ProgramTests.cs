@@ -19,8 +19,16 @@ namespace ConsoleApplication1.Tests
             string from = MakeDatabase("from.mdf");
             string to = Path.Combine(folder, "to.mdf");
             File.WriteAllText(Path.Combine(folder, "to_log.ldf"), "");
+            string server = Path.Combine(folder, "sqlservr");
+            File.Copy("/bin/sleep", server);
 
-            Assert.Equal(Rows, Run(0, "8", from, to, "SELECT-id,name-FROM-items", "2"));
+            // A SQL Server in another session, as services run, is left running.
+            using (Process service = Process.Start("setsid", new string[] { "-w", server, "60" }))
+            {
+                Assert.Equal(Rows, Run(0, "8", from, to, "SELECT-id,name-FROM-items", "2"));
+                Assert.False(service.HasExited);
+                service.Kill(true);
+            }
             Assert.False(File.Exists(to));
             Assert.False(File.Exists(Path.Combine(folder, "to_log.ldf")));
             Assert.True(File.Exists(from));
