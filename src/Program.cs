@@ -26,10 +26,10 @@ namespace ConsoleApplication1
         private static string mdfFile = "";
         private static string fileFrom = "D:\\Desktop\\Compartida";
         private static string fileTo = "";
-        private static int cont = 0;
-        private static int cont1 = 0;
+        private static int rowsRead = 0;
+        private static int rowsPrinted = 0;
         private static List<string[]> proveedor = new List<string[]>();
-        private static List<string[]> Impuestos = new List<string[]>();
+        private static List<string[]> rows = new List<string[]>();
         private static List<string[]> Impuestos1 = new List<string[]>();
         private static List<string[]> toupdate = new List<string[]>();
 
@@ -89,7 +89,7 @@ namespace ConsoleApplication1
                     // Dashes in the query argument become spaces, so a query passed as one
                     // argument like "SELECT-*-FROM-T" runs as "SELECT * FROM T"; any dash meant as
                     // minus or in a literal is lost too.
-                    GetData1(querry.Replace("-", " "), columns);
+                    GetData(querry.Replace("-", " "), columns);
 
                     // The same kill runs after the query so the LocalDB instance lets go of the
                     // copied file before it and its log are deleted.
@@ -128,7 +128,7 @@ namespace ConsoleApplication1
                    
                     string querry1 = args[3];
                     int colums = Convert.ToInt32(args[4]);
-                    GetData1(querry1.Replace("-", " "), colums);
+                    GetData(querry1.Replace("-", " "), colums);
                     break;
 
 
@@ -155,7 +155,7 @@ namespace ConsoleApplication1
         {
             try
             {
-                // The connection is kept in a static field so GetData1 can build its command on it
+                // The connection is kept in a static field so GetData can build its command on it
                 // after this returns.
                 connection = new SqlConnection(sqlconstring);
                 connection.Open();
@@ -190,7 +190,7 @@ namespace ConsoleApplication1
 
 
 
-        public static void GetData1(String sql, int lengt) {
+        public static void GetData(String sql, int lengt) {
             List<string[]> datasql = new List<string[]>();
             string[] datset = new string[lengt];
 
@@ -226,11 +226,11 @@ namespace ConsoleApplication1
                                 subd[i] = "";
                             }
                         }
-                        Impuestos.Add(subd);
+                        rows.Add(subd);
                     }
 
                     catch { }
-                    cont++;
+                    rowsRead++;
                 }
                 connection.Close();
             }
@@ -243,23 +243,23 @@ namespace ConsoleApplication1
 
 
 
-            // cont and cont1 are static and never reset, so a second call would print only the
+            // rowsRead and rowsPrinted are static and never reset, so a second call would print only the
             // rows added after the first.
-            while (cont1 < cont) {
+            while (rowsPrinted < rowsRead) {
                 try
                 {
-                    datset = Impuestos[cont1];
+                    datset = rows[rowsPrinted];
                     for (int i = 0; i < lengt; i++)
                     {
                         // Each column goes on its own line with no row separator, so readers must
                         // group lines by the column count they passed in.
                         Console.WriteLine(datset[i]);
                     }
-                    cont1++;
+                    rowsPrinted++;
                 }
                 catch (Exception e) {
                     Console.WriteLine(e);
-                    cont1++;
+                    rowsPrinted++;
                 }
             }
 
