@@ -191,7 +191,6 @@ namespace ConsoleApplication1
 
 
         public static void GetData(String sql, int lengt) {
-            List<string[]> datasql = new List<string[]>();
             string[] datset = new string[lengt];
 
 
